@@ -1,13 +1,14 @@
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.Windows.Input;
 using Galvero.MelraLix.BootstrapperInstallerApp.WixHelpers;
-using MelraLixBA;
+using static Galvero.MelraLix.BootstrapperInstallerApp.MelraLixBA;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using ErrorEventArgs = Microsoft.Tools.WindowsInstallerXml.Bootstrapper.ErrorEventArgs;
+using PackageState = Microsoft.Tools.WindowsInstallerXml.Bootstrapper.PackageState;
 
 namespace Galvero.MelraLix.BootstrapperInstallerApp
 {

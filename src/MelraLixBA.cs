@@ -110,7 +110,7 @@ namespace Galvero.MelraLix.BootstrapperInstallerApp
                 {
                     // Quit runs even if Process.Start throws; the exception still propagates after
                     // it.
-                    this.Engine.Quit(mainVM.ExitCode);
+                    this.Engine.Quit((int)mainVM.ExitCode);
                 }
 
             }
