@@ -13,6 +13,8 @@ using System.Windows.Controls.Primitives;
 using System.ComponentModel;
 using System.Diagnostics;
 
+[assembly: BootstrapperApplication(typeof(Galvero.MelraLix.BootstrapperInstallerApp.MelraLixBA))]
+
 namespace Galvero.MelraLix.BootstrapperInstallerApp
 {
     public class MelraLixBA : BootstrapperApplication
