@@ -260,16 +260,13 @@ namespace Galvero.MelraLix.BootstrapperInstallerApp
             e.Restart = false;
         }
 
-        /// <summary>
-        /// Only the overall figure drives the bar; CurrentProgressPercentage is never set by either
-        /// progress handler, so it stays 0.
-        /// </summary>
         private void Bootstrapper_ExecuteProgress(object sender, ExecuteProgressEventArgs e)
         {
             string newLine = Environment.NewLine;
             ProgressMessage = string.Format("Overall progress: {0}%{1}Current progress: {2}%", e.OverallPercentage.ToString(), newLine, e.ProgressPercentage.ToString());
             OverallProgressPercentage = e.OverallPercentage;
-
+            CurrentProgressPercentage = e.ProgressPercentage;
+            OnProgressUpdate(e);
         }
 
 
@@ -283,6 +280,8 @@ namespace Galvero.MelraLix.BootstrapperInstallerApp
             string newLine = Environment.NewLine;
             ProgressMessage = string.Format("(p) Overall progress: {0}%{1}Current progress: {2}%", e.OverallPercentage.ToString(), newLine, e.ProgressPercentage.ToString());
             OverallProgressPercentage = e.OverallPercentage;
+            CurrentProgressPercentage = e.ProgressPercentage;
+            OnProgressUpdate(e);
         }
 
         void Bootstrapper_ApplyComplete(object sender, ApplyCompleteEventArgs e)
@@ -402,8 +401,7 @@ namespace Galvero.MelraLix.BootstrapperInstallerApp
         }
 
         /// <summary>
-        /// These two overloads have no callers in this file; ProgressUpdate is raised only if a
-        /// subclass or another caller invokes them.
+        /// Raised by the Progress and ExecuteProgress handlers.
         /// </summary>
         protected virtual void OnProgressUpdate(ProgressEventArgs args)
         {

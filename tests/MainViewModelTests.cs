@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Xunit;
 
@@ -65,6 +66,38 @@ namespace Galvero.MelraLix.BootstrapperInstallerApp.Tests
             Assert.Equal(1603, raised.ErrorCode);
             Assert.Equal("Fatal error", raised.ErrorMessage);
             Assert.Equal("MelraLixInstallerPackageID", raised.PackageId);
+        }
+
+        [Fact]
+        public void InitializeReadsThePackagesAndFeaturesOfTheManifest()
+        {
+            this.ba.Initialize();
+
+            WixHelpers.WixBundlePackage package = Assert.Single(this.ba.BundlePackages);
+            Assert.Equal("MelraLixInstallerPackageID", package.Id);
+            WixHelpers.WixFeature feature = Assert.Single(package.Features);
+            Assert.Equal("MainFeature", feature.Id);
+            Assert.Same(package, feature.Package);
+        }
+
+        [Fact]
+        public void ProgressEventsSetMessagePercentagesAndProgressUpdate()
+        {
+            BAProgressUpdateEventArgs raised = null;
+            this.vm.ProgressUpdate += (sender, e) => raised = e;
+
+            this.Engine.OnProgress(75, 40);
+            Assert.Equal("(p) Overall progress: 40%" + Environment.NewLine + "Current progress: 75%", this.vm.ProgressMessage);
+            Assert.Equal(40, this.vm.OverallProgressPercentage);
+            Assert.Equal(75, this.vm.CurrentProgressPercentage);
+            Assert.Equal(string.Empty, raised.PackageId);
+
+            this.Engine.OnExecuteProgress("MelraLixInstallerPackageID", 50, 90);
+            Assert.Equal("Overall progress: 90%" + Environment.NewLine + "Current progress: 50%", this.vm.ProgressMessage);
+            Assert.Equal(90, this.vm.OverallProgressPercentage);
+            Assert.Equal(50, this.vm.CurrentProgressPercentage);
+            Assert.Equal("MelraLixInstallerPackageID", raised.PackageId);
+            Assert.Equal(50, raised.ProgressPercentage);
         }
     }
 }

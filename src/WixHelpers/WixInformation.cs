@@ -27,13 +27,25 @@ namespace Galvero.MelraLix.BootstrapperInstallerApp.WixHelpers
         public RequestState RequestedState { get; set; }
     }
     /// <summary>
-    /// The constructor reads nothing from the node, so Id and PackageId stay null until assigned.
+    /// Id comes from the Feature attribute and PackageId from the Package attribute; an absent
+    /// attribute leaves its property null.
     /// </summary>
     public class WixFeature
     {
         public WixFeature(XElement featureNode)
         {
+            foreach (XAttribute attribute in featureNode.Attributes())
+            {
+                if (attribute.Name == "Feature")
+                {
+                    this.Id = attribute.Value;
+                }
+                else if (attribute.Name == "Package")
+                {
+                    this.PackageId = attribute.Value;
+                }
 
+            }
         }
         public string Id { get; set; }
         public string PackageId { get; set; }
@@ -49,6 +61,7 @@ namespace Galvero.MelraLix.BootstrapperInstallerApp.WixHelpers
     {
         public WixBundlePackage(XElement packageNode)
         {
+            this.Features = new List<WixFeature>();
             foreach (XAttribute attribute in packageNode.Attributes())
             {
                 if (attribute.Name == "Package")
