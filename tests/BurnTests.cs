@@ -57,6 +57,8 @@ namespace Galvero.MelraLix.BootstrapperInstallerApp.Tests
         [Fact]
         public void InstallPlansWithTheTypedPathAndRegistersThePackage()
         {
+            bool thinkingWhileApplying = false;
+            this.ba.ApplyBegin += (sender, e) => thinkingWhileApplying = this.vm.IsThinking;
             Assert.Equal(PackageState.Absent, this.Detect());
             this.vm.ChooseInstallLocation.Execute(null);
             this.vm.InstallationPath = "/opt/Quarevia";
@@ -66,6 +68,8 @@ namespace Galvero.MelraLix.BootstrapperInstallerApp.Tests
             Assert.Equal(LaunchAction.Install, this.engine.PlannedAction);
             Assert.Equal(MsiExitCode.SUCCESS, this.vm.ExitCode);
             Assert.True(this.dispatcher.HasShutdownStarted);
+            Assert.True(thinkingWhileApplying);
+            Assert.False(this.vm.IsThinking);
             Assert.Equal(PackageState.Present, this.Detect());
         }
 

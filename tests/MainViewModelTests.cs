@@ -99,5 +99,18 @@ namespace Galvero.MelraLix.BootstrapperInstallerApp.Tests
             Assert.Equal("MelraLixInstallerPackageID", raised.PackageId);
             Assert.Equal(50, raised.ProgressPercentage);
         }
+
+        [Fact]
+        public void LaunchCompanyWebsiteSwallowsAFailureToStart()
+        {
+            // No shell opener is installed here, so starting the address fails inside the command.
+            Assert.Null(Record.Exception(() => this.vm.LaunchCompanyWebsiteCommand.Execute(null)));
+        }
+
+        [Fact]
+        public void CopyrightTextCarriesTheCurrentYear()
+        {
+            Assert.Equal("© " + DateTime.Today.Year + " NORTHWIND", this.vm.CopyrightText);
+        }
     }
 }
