@@ -14,7 +14,7 @@ namespace Galvero.MelraLix.BootstrapperInstallerApp.Tests
             this.vm = new MainViewModel(this.ba);
         }
 
-        private IBootstrapperApplication Engine
+        private IBootstrapperApplication Application
         {
             get { return this.ba; }
         }
@@ -22,10 +22,10 @@ namespace Galvero.MelraLix.BootstrapperInstallerApp.Tests
         [Fact]
         public void DetectOffersInstallWhenAbsentAndUninstallWhenPresent()
         {
-            this.Engine.OnDetectPackageComplete("OtherPackage", 0, PackageState.Absent);
+            this.Application.OnDetectPackageComplete("OtherPackage", 0, PackageState.Absent);
             Assert.False(this.vm.InstallCommand.CanExecute(null));
 
-            this.Engine.OnDetectPackageComplete("MelraLixInstallerPackageID", 0, PackageState.Absent);
+            this.Application.OnDetectPackageComplete("MelraLixInstallerPackageID", 0, PackageState.Absent);
             Assert.True(this.vm.InstallCommand.CanExecute(null));
             Assert.False(this.vm.UninstallCommand.CanExecute(null));
 
@@ -61,7 +61,7 @@ namespace Galvero.MelraLix.BootstrapperInstallerApp.Tests
             BAErrorEventArgs raised = null;
             this.vm.ErrorOccurred += (sender, e) => raised = e;
 
-            this.Engine.OnError(ErrorType.Elevate, "MelraLixInstallerPackageID", 1603, "Fatal error", 0, 0, new string[0], 0);
+            this.Application.OnError(ErrorType.Elevate, "MelraLixInstallerPackageID", 1603, "Fatal error", 0, 0, new string[0], 0);
 
             Assert.Equal(1603, raised.ErrorCode);
             Assert.Equal("Fatal error", raised.ErrorMessage);
@@ -86,13 +86,13 @@ namespace Galvero.MelraLix.BootstrapperInstallerApp.Tests
             BAProgressUpdateEventArgs raised = null;
             this.vm.ProgressUpdate += (sender, e) => raised = e;
 
-            this.Engine.OnProgress(75, 40);
+            this.Application.OnProgress(75, 40);
             Assert.Equal("(p) Overall progress: 40%" + Environment.NewLine + "Current progress: 75%", this.vm.ProgressMessage);
             Assert.Equal(40, this.vm.OverallProgressPercentage);
             Assert.Equal(75, this.vm.CurrentProgressPercentage);
             Assert.Equal(string.Empty, raised.PackageId);
 
-            this.Engine.OnExecuteProgress("MelraLixInstallerPackageID", 50, 90);
+            this.Application.OnExecuteProgress("MelraLixInstallerPackageID", 50, 90);
             Assert.Equal("Overall progress: 90%" + Environment.NewLine + "Current progress: 50%", this.vm.ProgressMessage);
             Assert.Equal(90, this.vm.OverallProgressPercentage);
             Assert.Equal(50, this.vm.CurrentProgressPercentage);

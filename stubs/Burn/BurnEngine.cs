@@ -18,12 +18,15 @@ namespace Burn
     {
         private static readonly XNamespace ManifestNamespace = "http://schemas.microsoft.com/wix/2010/BootstrapperApplicationData";
         private readonly string registrationPath;
+        private readonly List<string> packages;
         private readonly ManualResetEvent quit = new ManualResetEvent(false);
         private IBootstrapperApplication application;
 
         public BurnEngine(string registrationPath)
         {
             this.registrationPath = registrationPath;
+            XDocument manifest = XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BootstrapperApplicationData.xml"));
+            this.packages = manifest.Descendants(ManifestNamespace + "WixPackageProperties").Select(p => (string)p.Attribute("Package")).ToList();
             this.StringVariables = new Dictionary<string, string>();
         }
 
@@ -46,12 +49,6 @@ namespace Burn
             return this.application;
         }
 
-        private List<string> Packages()
-        {
-            XDocument manifest = XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BootstrapperApplicationData.xml"));
-            return manifest.Descendants(ManifestNamespace + "WixPackageProperties").Select(p => (string)p.Attribute("Package")).ToList();
-        }
-
         private List<string> RegisteredPackages()
         {
             return File.Exists(this.registrationPath) ? File.ReadAllLines(this.registrationPath).ToList() : new List<string>();
@@ -69,10 +66,9 @@ namespace Burn
 
         public void Detect(IntPtr hwndParent)
         {
-            List<string> packages = this.Packages();
             List<string> registered = this.RegisteredPackages();
-            this.application.OnDetectBegin(registered.Count > 0, packages.Count);
-            foreach (string id in packages)
+            this.application.OnDetectBegin(registered.Count > 0, this.packages.Count);
+            foreach (string id in this.packages)
             {
                 this.application.OnDetectPackageBegin(id);
                 this.application.OnDetectPackageComplete(id, 0, registered.Contains(id) ? PackageState.Present : PackageState.Absent);
@@ -83,30 +79,29 @@ namespace Burn
         public void Plan(LaunchAction action)
         {
             this.PlannedAction = action;
-            this.application.OnPlanBegin(this.Packages().Count);
+            this.application.OnPlanBegin(this.packages.Count);
             this.application.OnPlanComplete(0);
         }
 
         public void Apply(IntPtr hwndParent)
         {
-            List<string> packages = this.Packages();
             this.application.OnApplyBegin();
-            this.application.OnExecuteBegin(packages.Count);
-            for (int i = 0; i < packages.Count; i++)
+            this.application.OnExecuteBegin(this.packages.Count);
+            for (int i = 0; i < this.packages.Count; i++)
             {
-                int overallPercentage = (i + 1) * 100 / packages.Count;
-                this.application.OnExecutePackageBegin(packages[i], true);
-                this.application.OnExecuteProgress(packages[i], 100, overallPercentage);
+                int overallPercentage = (i + 1) * 100 / this.packages.Count;
+                this.application.OnExecutePackageBegin(this.packages[i], true);
+                this.application.OnExecuteProgress(this.packages[i], 100, overallPercentage);
                 this.application.OnProgress(100, overallPercentage);
-                this.application.OnExecutePackageComplete(packages[i], 0, ApplyRestart.None, 0);
+                this.application.OnExecutePackageComplete(this.packages[i], 0, ApplyRestart.None, 0);
             }
             if (this.PlannedAction == LaunchAction.Install)
             {
-                File.WriteAllLines(this.registrationPath, packages);
+                File.WriteAllLines(this.registrationPath, this.packages);
             }
             else if (this.PlannedAction == LaunchAction.Uninstall)
             {
-                File.WriteAllLines(this.registrationPath, this.RegisteredPackages().Except(packages));
+                File.WriteAllLines(this.registrationPath, this.RegisteredPackages().Except(this.packages));
             }
             this.application.OnExecuteComplete(0);
             this.application.OnApplyComplete(0, ApplyRestart.None);
