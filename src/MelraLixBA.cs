@@ -97,7 +97,7 @@ namespace Galvero.MelraLix.BootstrapperInstallerApp
                 {
                     // Only exit code 0 starts the launcher, which must sit directly in
                     // InstallationPath.
-                    if (mainVM.ExitCode == 0)
+                    if (mainVM.ExitCode == MsiExitCode.SUCCESS)
                     {
                         this.Engine.Log(LogLevel.Verbose, "Successfully installed Quarevia Connect Marketplace preparing to launch.");
                         ProcessStartInfo startInfo = new ProcessStartInfo();
