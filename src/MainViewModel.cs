@@ -262,8 +262,7 @@ namespace Galvero.MelraLix.BootstrapperInstallerApp
 
         private void Bootstrapper_ExecuteProgress(object sender, ExecuteProgressEventArgs e)
         {
-            string newLine = Environment.NewLine;
-            ProgressMessage = string.Format("Overall progress: {0}%{1}Current progress: {2}%", e.OverallPercentage.ToString(), newLine, e.ProgressPercentage.ToString());
+            ProgressMessage = string.Format("Overall progress: {0}%{1}Current progress: {2}%", e.OverallPercentage.ToString(), Environment.NewLine, e.ProgressPercentage.ToString());
             OverallProgressPercentage = e.OverallPercentage;
             CurrentProgressPercentage = e.ProgressPercentage;
             OnProgressUpdate(e);
@@ -277,8 +276,7 @@ namespace Galvero.MelraLix.BootstrapperInstallerApp
         /// </summary>
         private void Bootstrapper_Progress(object sender, ProgressEventArgs e)
         {
-            string newLine = Environment.NewLine;
-            ProgressMessage = string.Format("(p) Overall progress: {0}%{1}Current progress: {2}%", e.OverallPercentage.ToString(), newLine, e.ProgressPercentage.ToString());
+            ProgressMessage = string.Format("(p) Overall progress: {0}%{1}Current progress: {2}%", e.OverallPercentage.ToString(), Environment.NewLine, e.ProgressPercentage.ToString());
             OverallProgressPercentage = e.OverallPercentage;
             CurrentProgressPercentage = e.ProgressPercentage;
             OnProgressUpdate(e);
