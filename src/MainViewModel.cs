@@ -456,11 +456,11 @@ namespace Galvero.MelraLix.BootstrapperInstallerApp
         {
             try
             {
-                Process BPWebsite = new Process();
+                Process companyWebsite = new Process();
                 // Starting a URL relies on UseShellExecute, which is true by default on .NET
                 // Framework.
-                BPWebsite.StartInfo.FileName = "http://www.northwind.example";
-                BPWebsite.Start();
+                companyWebsite.StartInfo.FileName = "http://www.northwind.example";
+                companyWebsite.Start();
             }
             catch 
             {
