@@ -315,7 +315,7 @@ namespace Galvero.MelraLix.BootstrapperInstallerApp
         {
             // Only this package ID drives the buttons; other packages and states other than Absent
             // or Present leave both disabled.
-            if (e.PackageId == ("MelraLixInstallerPackageID"))
+            if (e.PackageId == "MelraLixInstallerPackageID")
             {
                 if (e.State == PackageState.Absent)
                 {
